@@ -20,7 +20,7 @@ namespace CannedBeer
 
         public void Draw(SpriteBatch spriteBatch, long ticks)
         {
-            spriteBatch.Draw(Game1.FoodTexture, new Vector2(X, Y));
+            spriteBatch.Draw(Game1.FoodTexture, new Vector2(X, Y), Color.White);
         }
     }
 }

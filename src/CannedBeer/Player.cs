@@ -82,13 +82,11 @@ namespace CannedBeer
             {
                 spriteBatch.Draw(
                     Game1.PlayerTexture,
-                    null,
                     screenPosition,
                     sprite,
-                    null,
-                    0,
-                    null,
                     Color.FromNonPremultiplied(255, 0, 0, DieCounter * 4),
+                    0,
+                    Vector2.Zero,
                     FacingRight ? SpriteEffects.FlipHorizontally : SpriteEffects.None, 0);
                 DieCounter--;
                 Y += 5;
@@ -100,13 +98,11 @@ namespace CannedBeer
             }
             spriteBatch.Draw(
                 Game1.PlayerTexture,
-                null,
                 screenPosition,
                 sprite,
-                null,
-                0,
-                null,
                 Color.White,
+                0,
+                Vector2.Zero,
                 FacingRight ? SpriteEffects.FlipHorizontally : SpriteEffects.None, 0);
         }
 
