@@ -170,7 +170,7 @@ namespace CannedBeer
 
         private static Level Create(GameData gameData, int level, bool isRecreate, Level oldState)
         {
-            var levelFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Levels\\{level:0000}.dat");
+            var levelFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Levels", $"{level:0000}.dat");
             if (!File.Exists(levelFilename))
             {
                 throw new Exception("Level out of range.");
