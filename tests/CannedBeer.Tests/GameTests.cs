@@ -121,6 +121,7 @@ namespace CannedBeer.Tests
             Play.Start(13, rows);
             var gameData = Play.Start(11, rows);
 
+            // The player stops where it ate the last food and flashes there.
             Assert.True(Play.Until(gameData, () => gameData.Score == 10, 30, Direction.Right));
             Assert.True(Play.Until(gameData, () => Play.Looks(Play.Pixel(64, 48), Color.Black), 20));
             Assert.True(Play.Until(gameData, () => Play.Looks(Play.Pixel(64, 48), Color.White), 20));
