@@ -41,9 +41,9 @@ namespace CannedBeer.Tests
             return gameData;
         }
 
-        public static bool Tick(GameData gameData, Direction? key = null)
+        public static void Tick(GameData gameData, Direction? key = null)
         {
-            var result = gameData.Logic(false, false, key == Direction.Up, key == Direction.Down, key == Direction.Left, key == Direction.Right);
+            gameData.Logic(false, false, key == Direction.Up, key == Direction.Down, key == Direction.Left, key == Direction.Right);
             Game.GraphicsDevice.SetRenderTarget(_screen);
             Game.GraphicsDevice.Clear(Color.Black);
             _spriteBatch.Begin();
@@ -51,7 +51,6 @@ namespace CannedBeer.Tests
             _spriteBatch.End();
             Game.GraphicsDevice.SetRenderTarget(null);
             FrameworkDispatcher.Update();
-            return result;
         }
 
         public static void Ticks(GameData gameData, int count, Direction? key = null)
