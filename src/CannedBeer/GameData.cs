@@ -15,7 +15,7 @@ namespace CannedBeer
         public int GameOverCounter { get; set; }
 
         Vector2 ScorePosition { get; } = new Vector2(700, 4);
-        bool _musicPlaying { get; set; }
+        bool _musicPlaying;
 
         public GameData()
         {

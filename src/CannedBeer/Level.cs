@@ -342,17 +342,17 @@ namespace CannedBeer
             }
             if (_ticks <= 5 && !_player.IsDead)
             {
-                foreach (var x in _ghosts)
+                foreach (var ghost in _ghosts)
                 {
-                    if (x.SpawnTimer > 0)
+                    if (ghost.SpawnTimer > 0)
                     {
                         continue;
                     }
-                    if (!x.IsOnTile(_walls, out var direction) || direction)
+                    if (!ghost.IsOnTile(_walls, out var canMove) || canMove)
                     {
                         continue;
                     }
-                    x.ForcedTurn(_walls, out direction);
+                    ghost.ForcedTurn(_walls, out canMove);
                 }
             }
             if (_ticks > 150 && !_player.IsDead)
@@ -375,12 +375,12 @@ namespace CannedBeer
                         ghost.SpawnTimer--;
                         continue;
                     }
-                    if (ghost.IsOnTile(_walls, out bool directionExists, out var tileX, out var tileY))
+                    if (ghost.IsOnTile(_walls, out bool directionExists, out var nextX, out var nextY))
                     {
                         // Ghosts can change direction on tiles.
                         if (ghost.IsHunting)
                         {
-                            ghost.Hunt(_walls, _playerTrace, ref directionExists, tileX, tileY);
+                            ghost.Hunt(_walls, _playerTrace, ref directionExists, nextX, nextY);
                             if (directionExists)
                             {
                                 ghost.Move();
@@ -472,14 +472,14 @@ namespace CannedBeer
                         break;
                     }
                 }
-                foreach (var tempWalls in _tempWalls)
+                foreach (var tempWall in _tempWalls)
                 {
-                    if (_player.CollidesWith(tempWalls))
+                    if (_player.CollidesWith(tempWall))
                     {
                         Game1.EatWallSoundEffect.Play();
-                        _tempWalls.Remove(tempWalls);
+                        _tempWalls.Remove(tempWall);
                         GameData.Score += 5;
-                        _walls[tempWalls.GridX, tempWalls.GridY] = 0;
+                        _walls[tempWall.GridX, tempWall.GridY] = 0;
                         break;
                     }
                 }
