@@ -161,8 +161,7 @@ namespace CannedBeer
 
             if (this.GameData != null)
             {
-                var logicResult = this.GameData.Logic(escKey, ctrlKey, upKey, downKey, leftKey, rightKey);
-                if (!logicResult)
+                if (!this.GameData.Logic(escKey, ctrlKey, upKey, downKey, leftKey, rightKey))
                 {
                     this.GameData = null;
                 }

@@ -109,7 +109,6 @@ namespace CannedBeer
 
         private void CreateTempWall(int x, int y)
         {
-            Game1.TileCoordinatesToPhysicalCoordinates(x, y, out var physicalX, out var physicalY);
             _tempWalls.Add(new TempWall(x, y));
             _walls[x, y] = 2;
         }

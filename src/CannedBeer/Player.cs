@@ -10,7 +10,6 @@ namespace CannedBeer
         private readonly int[] _cells = { 0, 1, 2, 3, 2, 1 };
         private int LastStoredTraceX { get; set; } = -1;
         private int LastStoredTraceY { get; set; } = -1;
-        private bool _canMove;
         private bool _isDead;
 
         public Player(int[,] walls, int physicalX, int physicalY)
@@ -206,25 +205,19 @@ namespace CannedBeer
 
         private bool CanMove(Direction direction, int tileX, int tileY, int[,] walls)
         {
-            _canMove = false;
             switch (direction)
             {
                 case Direction.Up:
-                    _canMove = tileY > 0 && walls[tileX, tileY - 1] != 1;
-                    break;
+                    return tileY > 0 && walls[tileX, tileY - 1] != 1;
                 case Direction.Right:
-                    _canMove = tileX < 24 && walls[tileX + 1, tileY] != 1;
-                    break;
+                    return tileX < 24 && walls[tileX + 1, tileY] != 1;
                 case Direction.Down:
-                    _canMove = tileY < 14 && walls[tileX, tileY + 1] != 1;
-                    break;
+                    return tileY < 14 && walls[tileX, tileY + 1] != 1;
                 case Direction.Left:
-                    _canMove = tileX > 0 && walls[tileX - 1, tileY] != 1;
-                    break;
+                    return tileX > 0 && walls[tileX - 1, tileY] != 1;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
-            return _canMove;
         }
     }
 }
