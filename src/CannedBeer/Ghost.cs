@@ -145,7 +145,7 @@ namespace CannedBeer
                 return;
             }
 
-            var destination = new Rectangle(X, Y, 32, 32);
+            var destination = new Rectangle(X, Y, Game1.TileWidth, Game1.TileHeight);
 
             if (DieCounter > 0)
             {

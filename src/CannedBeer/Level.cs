@@ -8,8 +8,8 @@ namespace CannedBeer
 {
     public class Level
     {
-        private readonly int[,] _walls = new int[25, 15];
-        private readonly int[,] _playerTrace = new int[25, 15];
+        private readonly int[,] _walls = new int[Game1.TilesX, Game1.TilesY];
+        private readonly int[,] _playerTrace = new int[Game1.TilesX, Game1.TilesY];
         private readonly List<TempWall> _tempWalls = new List<TempWall>();
         private readonly List<ICharacter> _foods = new List<ICharacter>();
         private readonly List<Ghost> _ghosts = new List<Ghost>();
@@ -21,12 +21,12 @@ namespace CannedBeer
         {
             GameData = gameData;
             LevelIndex = levelIndex;
-            var fileContents = new int[25, 15];
+            var fileContents = new int[Game1.TilesX, Game1.TilesY];
             using (var fs = File.OpenRead(levelFilename))
             {
-                for (var y = 0; y < 15; y++)
+                for (var y = 0; y < Game1.TilesY; y++)
                 {
-                    for (var x = 0; x < 25; x++)
+                    for (var x = 0; x < Game1.TilesX; x++)
                     {
                         fileContents[x, y] = fs.ReadByte();
                     }
@@ -34,9 +34,9 @@ namespace CannedBeer
                 fs.Close();
             }
             GhostSpawnPosition = new Point(-1, -1);
-            for (var y = 0; y < 15; y++)
+            for (var y = 0; y < Game1.TilesY; y++)
             {
-                for (var x = 0; x < 25; x++)
+                for (var x = 0; x < Game1.TilesX; x++)
                 {
                     switch (fileContents[x, y])
                     {
@@ -60,9 +60,9 @@ namespace CannedBeer
             {
                 throw new Exception("No ghost spawn position.");
             }
-            for (var y = 0; y < 15; y++)
+            for (var y = 0; y < Game1.TilesY; y++)
             {
-                for (var x = 0; x < 25; x++)
+                for (var x = 0; x < Game1.TilesX; x++)
                 {
                     switch (fileContents[x, y])
                     {
@@ -205,9 +205,9 @@ namespace CannedBeer
         {
             var semiTransparentBlue = Color.FromNonPremultiplied(0, 0, 127, (int)(Math.Sin(_ticks / 15.0) * 100) + 120);
             var solidBlue = Color.FromNonPremultiplied(0, 0, 127, 255);
-            for (var y = 0; y < 15; y++)
+            for (var y = 0; y < Game1.TilesY; y++)
             {
-                for (var x = 0; x < 25; x++)
+                for (var x = 0; x < Game1.TilesX; x++)
                 {
                     if (_walls[x, y] <= 0)
                     {
@@ -222,17 +222,17 @@ namespace CannedBeer
                             {
                                 wallSprite = 6;
                             }
-                            else if (x == 24)
+                            else if (x == Game1.TilesX - 1)
                             {
                                 wallSprite = 7;
                             }
                             break;
-                        case 14:
+                        case Game1.TilesY - 1:
                             if (x == 0)
                             {
                                 wallSprite = 9;
                             }
-                            else if (x == 24)
+                            else if (x == Game1.TilesX - 1)
                             {
                                 wallSprite = 8;
                             }
@@ -241,7 +241,7 @@ namespace CannedBeer
                             switch (x)
                             {
                                 case 0:
-                                case 24:
+                                case Game1.TilesX - 1:
                                     break;
                                 default:
                                     if (_walls[x, (y - 1)] == 0 && _walls[(x + 1), y] == 0 && _walls[x, (y + 1)] == 0 && _walls[(x - 1), y] > 0)
@@ -290,7 +290,7 @@ namespace CannedBeer
                     }
                     spriteBatch.Draw(
                         Game1.WallsTexture,
-                        new Rectangle(physicalX, physicalY, 32, 32),
+                        new Rectangle(physicalX, physicalY, Game1.TileWidth, Game1.TileHeight),
                         new Rectangle(wallSprite * 32, 0, 32, 32),
                         _walls[x, y] > 1 ? semiTransparentBlue : solidBlue);
                 }

@@ -75,7 +75,7 @@ namespace CannedBeer
                     _animationPointer = 0;
                 }
             }
-            var screenPosition = new Rectangle(X, Y, 32, 32);
+            var screenPosition = new Rectangle(X, Y, Game1.TileWidth, Game1.TileHeight);
             var sprite = new Rectangle(_cells[_animationPointer] * 32, 0, 32, 32);
             if (DieCounter > 0)
             {
@@ -170,9 +170,9 @@ namespace CannedBeer
             playerTrace[tileX, tileY] = 1000;
             LastStoredTraceX = tileX;
             LastStoredTraceY = tileY;
-            for (var y = 0; y < 15; y++)
+            for (var y = 0; y < Game1.TilesY; y++)
             {
-                for (var x = 0; x < 25; x++)
+                for (var x = 0; x < Game1.TilesX; x++)
                 {
                     if (playerTrace[x, y] > 0)
                     {
@@ -210,9 +210,9 @@ namespace CannedBeer
                 case Direction.Up:
                     return tileY > 0 && walls[tileX, tileY - 1] != 1;
                 case Direction.Right:
-                    return tileX < 24 && walls[tileX + 1, tileY] != 1;
+                    return tileX < Game1.TilesX - 1 && walls[tileX + 1, tileY] != 1;
                 case Direction.Down:
-                    return tileY < 14 && walls[tileX, tileY + 1] != 1;
+                    return tileY < Game1.TilesY - 1 && walls[tileX, tileY + 1] != 1;
                 case Direction.Left:
                     return tileX > 0 && walls[tileX - 1, tileY] != 1;
                 default:

@@ -17,11 +17,11 @@ namespace CannedBeer
         {
             GridX = gridX;
             GridY = gridY;
-            PhysicalX = GridX * 32;
-            PhysicalY = GridY * 32;
+            PhysicalX = GridX * Game1.TileWidth;
+            PhysicalY = GridY * Game1.TileHeight;
         }
 
-        public Rectangle CollisionRectangle => new Rectangle(PhysicalX, PhysicalY, 32, 32);
+        public Rectangle CollisionRectangle => new Rectangle(PhysicalX, PhysicalY, Game1.TileWidth, Game1.TileHeight);
 
         public bool CollidesWith(ICharacter other)
         {
