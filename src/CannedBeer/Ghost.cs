@@ -283,7 +283,7 @@ namespace CannedBeer
             int tileX, tileY;
             Game1.PhysicalCoordinatesToTileCoordinates(X, Y, out tileX, out tileY);
 
-            var frontDirection = (Direction) ((int) this.Direction - 1 < 0 ? 3 : (int) this.Direction - 1);
+            var leftDirection = (Direction) ((int) this.Direction - 1 < 0 ? 3 : (int) this.Direction - 1);
             var rightDirection = (Direction) ((int) this.Direction + 1 > 3 ? 0 : (int) this.Direction + 1);
 
             if (canMoveInCurrentDirection)
@@ -291,15 +291,15 @@ namespace CannedBeer
                 scores.Add(new TurnOperation(this.Direction, nextX, nextY, playerTrace[nextX, nextY]));
             }
 
-            int nextFrontX, nextFrontY;
+            int nextLeftX, nextLeftY;
             int nextRightX, nextRightY;
 
-            var canMoveForward = CanMove(frontDirection, tileX, tileY, walls, out nextFrontX, out nextFrontY);
+            var canMoveLeft = CanMove(leftDirection, tileX, tileY, walls, out nextLeftX, out nextLeftY);
             var canMoveRight = CanMove(rightDirection, tileX, tileY, walls, out nextRightX, out nextRightY);
 
-            if (canMoveForward)
+            if (canMoveLeft)
             {
-                scores.Add(new TurnOperation(frontDirection, nextFrontX, nextFrontY, playerTrace[nextFrontX, nextFrontY]));
+                scores.Add(new TurnOperation(leftDirection, nextLeftX, nextLeftY, playerTrace[nextLeftX, nextLeftY]));
             }
 
             if (canMoveRight)
@@ -344,20 +344,20 @@ namespace CannedBeer
             int x, y;
             Game1.PhysicalCoordinatesToTileCoordinates(X, Y, out x, out y);
 
-            var frontDirection = (Direction) ((int) this.Direction - 1 < 0 ? 3 : (int) this.Direction - 1);
+            var leftDirection = (Direction) ((int) this.Direction - 1 < 0 ? 3 : (int) this.Direction - 1);
             var rightDirection = (Direction) ((int) this.Direction + 1 > 3 ? 0 : (int) this.Direction + 1);
 
-            var canMoveForward = CanMove(frontDirection, x, y, walls);
+            var canMoveLeft = CanMove(leftDirection, x, y, walls);
             var canMoveRight = CanMove(rightDirection, x, y, walls);
 
-            if (canMoveForward && canMoveRight)
+            if (canMoveLeft && canMoveRight)
             {
-                this.Direction = Game1.Random.Next(0, 2) == 0 ? frontDirection : rightDirection;
+                this.Direction = Game1.Random.Next(0, 2) == 0 ? leftDirection : rightDirection;
                 canMoveInCurrentDirection = true;
             }
-            else if (canMoveForward)
+            else if (canMoveLeft)
             {
-                this.Direction = frontDirection;
+                this.Direction = leftDirection;
                 canMoveInCurrentDirection = true;
             }
             else if (canMoveRight)
@@ -376,20 +376,20 @@ namespace CannedBeer
             int x, y;
             Game1.PhysicalCoordinatesToTileCoordinates(X, Y, out x, out y);
 
-            var frontDirection = (Direction)((int) this.Direction - 1 < 0 ? 3 : (int) this.Direction - 1);
+            var leftDirection = (Direction)((int) this.Direction - 1 < 0 ? 3 : (int) this.Direction - 1);
             var rightDirection = (Direction)((int) this.Direction + 1 > 3 ? 0 : (int) this.Direction + 1);
 
-            var canMoveForward = CanMove(frontDirection, x, y, walls);
+            var canMoveLeft = CanMove(leftDirection, x, y, walls);
             var canMoveRight = CanMove(rightDirection, x, y, walls);
 
-            if (canMoveForward && canMoveRight)
+            if (canMoveLeft && canMoveRight)
             {
-                this.Direction = Game1.Random.Next(0, 2) == 0 ? frontDirection : rightDirection;
+                this.Direction = Game1.Random.Next(0, 2) == 0 ? leftDirection : rightDirection;
                 canMove = true;
             }
-            else if (canMoveForward)
+            else if (canMoveLeft)
             {
-                this.Direction = frontDirection;
+                this.Direction = leftDirection;
                 canMove = true;
             }
             else if (canMoveRight)
